@@ -266,9 +266,9 @@ namespace Teepee
 
         public Block At(BlockPos pos) => World.GetBlock(pos);
 
-        public string DoorCode => World.GetBlock(Door).Code.Path;
+        public string DoorCode => At(Door).Code.Path;
 
-        public bool Click(BlockPos pos) => World.GetBlock(pos).OnBlockInteractStart(World, Player, new BlockSelection { Position = pos });
+        public bool Click(BlockPos pos) => At(pos).OnBlockInteractStart(World, Player, new BlockSelection { Position = pos });
 
         public bool AtDoorCentre(Vec3d at) => at.X == Door.X + 0.5 && at.Y == Door.Y + 0.5 && at.Z == Door.Z + 0.5;
 
@@ -280,7 +280,7 @@ namespace Teepee
         public List<BlockPos> Find(System.Func<Block, bool> match)
         {
             return (from x in Enumerable.Range(-8, 17) from y in Enumerable.Range(0, 9) from z in Enumerable.Range(-8, 17) select Door.AddCopy(x, y, z))
-                .Where(pos => match(World.GetBlock(pos))).ToList();
+                .Where(pos => match(At(pos))).ToList();
         }
 
         public List<BlockPos> TeepeeBlocks() => Find(block => block is BlockTeepee || block is BlockTeepeeWall);
