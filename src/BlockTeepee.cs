@@ -65,21 +65,21 @@ namespace Teepee
             if (open == null) return false;
 
             List<Vec3i> walls = TeepeeLayout.WallOffsets(side);
-            IBlockAccessor bulk = world.BlockAccessor;
+            IBlockAccessor blockAccessor = world.BlockAccessor;
 
             // Every cell is checked before any block is set, so a failure never leaves a partial
             // teepee.
             foreach (Vec3i offset in walls)
             {
                 BlockPos wallPos = blockSel.Position.AddCopy(offset.X, offset.Y, offset.Z);
-                if (!bulk.IsValidPos(wallPos)) { failureCode = "teepee-noroom"; return false; }
-                Block existing = bulk.GetBlock(wallPos);
+                if (!blockAccessor.IsValidPos(wallPos)) { failureCode = "teepee-noroom"; return false; }
+                Block existing = blockAccessor.GetBlock(wallPos);
                 // Only air (id 0) and blocks whose Replaceable is 6000 or more may be overwritten.
                 if (existing.Id != 0 && existing.Replaceable < 6000) { failureCode = "teepee-noroom"; return false; }
                 if (!world.Claims.TryAccess(byPlayer, wallPos, EnumBlockAccessFlags.BuildOrBreak)) { failureCode = "claimed"; return false; }
             }
 
-            bulk.SetBlock(open.Id, blockSel.Position, itemstack);
+            blockAccessor.SetBlock(open.Id, blockSel.Position, itemstack);
             // The door is set on both sides; the walls and their entities are set only on the
             // server.
             if (world.Side != EnumAppSide.Server) return true;
@@ -89,8 +89,8 @@ namespace Teepee
             foreach (Vec3i offset in walls)
             {
                 BlockPos wallPos = blockSel.Position.AddCopy(offset.X, offset.Y, offset.Z);
-                bulk.SetBlock(wall.Id, wallPos);
-                BlockEntityTeepeeWall entity = bulk.GetBlockEntity(wallPos) as BlockEntityTeepeeWall;
+                blockAccessor.SetBlock(wall.Id, wallPos);
+                BlockEntityTeepeeWall entity = blockAccessor.GetBlockEntity(wallPos) as BlockEntityTeepeeWall;
                 if (entity != null)
                 {
                     entity.Controller = blockSel.Position.Copy();
@@ -157,17 +157,17 @@ namespace Teepee
         /// </summary>
         public void Dismantle(IWorldAccessor world, BlockPos doorPos)
         {
-            IBlockAccessor bulk = world.BlockAccessor;
+            IBlockAccessor blockAccessor = world.BlockAccessor;
 
             foreach (Vec3i offset in TeepeeLayout.WallOffsets(Side))
             {
                 BlockPos wallPos = doorPos.AddCopy(offset.X, offset.Y, offset.Z);
-                if (bulk.GetBlock(wallPos) is BlockTeepeeWall) bulk.SetBlock(0, wallPos);
+                if (blockAccessor.GetBlock(wallPos) is BlockTeepeeWall) blockAccessor.SetBlock(0, wallPos);
             }
 
-            bulk.SetBlock(0, doorPos);
+            blockAccessor.SetBlock(0, doorPos);
             // Tells neighbours the door is gone, so adjacent walls run their own removal check.
-            bulk.TriggerNeighbourBlockUpdate(doorPos);
+            blockAccessor.TriggerNeighbourBlockUpdate(doorPos);
         }
 
         /// <summary>
@@ -175,12 +175,12 @@ namespace Teepee
         /// </summary>
         public override void OnBlockBroken(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
         {
-            IBlockAccessor bulk = world.BlockAccessor;
+            IBlockAccessor blockAccessor = world.BlockAccessor;
 
             foreach (Vec3i offset in TeepeeLayout.WallOffsets(Side))
             {
                 BlockPos wallPos = pos.AddCopy(offset.X, offset.Y, offset.Z);
-                if (bulk.GetBlock(wallPos) is BlockTeepeeWall) bulk.SetBlock(0, wallPos);
+                if (blockAccessor.GetBlock(wallPos) is BlockTeepeeWall) blockAccessor.SetBlock(0, wallPos);
             }
 
             base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
