@@ -80,7 +80,7 @@ namespace Teepee
             door.Dismantle(world, doorPos);
             // A null player, as when something other than a player breaks the wall, still gets the
             // drop; only creative mode skips it.
-            if ((byPlayer == null || byPlayer.WorldData.CurrentGameMode != EnumGameMode.Creative))
+            if (byPlayer == null || byPlayer.WorldData.CurrentGameMode != EnumGameMode.Creative)
             {
                 world.SpawnItemEntity(pack, doorPos.ToVec3d().Add(0.5, 0.5, 0.5));
             }
@@ -94,10 +94,11 @@ namespace Teepee
             base.OnNeighbourBlockChange(world, pos, neibpos);
             if (world.Side != EnumAppSide.Server) return;
             // Walls with no Controller, or whose door chunk is unloaded, are left alone.
-            if ((world.BlockAccessor.GetBlockEntity(pos) as BlockEntityTeepeeWall)?.Controller == null) return;
-            if (world.BlockAccessor.GetChunkAtBlockPos(((world.BlockAccessor.GetBlockEntity(pos) as BlockEntityTeepeeWall).Controller)) == null) return;
+            BlockPos doorPos = (world.BlockAccessor.GetBlockEntity(pos) as BlockEntityTeepeeWall)?.Controller;
+            if (doorPos == null) return;
+            if (world.BlockAccessor.GetChunkAtBlockPos(doorPos) == null) return;
             // Together with the entity's timed Check, this clears walls their door left behind.
-            if (!(world.BlockAccessor.GetBlock((world.BlockAccessor.GetBlockEntity(pos) as BlockEntityTeepeeWall).Controller) is BlockTeepee)) world.BlockAccessor.SetBlock(0, pos);
+            if (!(world.BlockAccessor.GetBlock(doorPos) is BlockTeepee)) world.BlockAccessor.SetBlock(0, pos);
         }
 
         public override ItemStack OnPickBlock(IWorldAccessor world, BlockPos pos)
